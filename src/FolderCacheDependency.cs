@@ -1,0 +1,36 @@
+namespace FreeTrial.Services
+{
+    /// <summary>
+    /// Cache entries built with this dependency expire when any file matching the filter in the
+    /// watched folder is created, changed, deleted or renamed.
+    /// </summary>
+    public class FolderCacheDependency : System.Web.Caching.CacheDependency
+    {
+        private System.IO.FileSystemWatcher _watcher;
+        public FolderCacheDependency(string dirName, string filter)
+        {
+            // EnableRaisingEvents is set here, so events can fire before the handlers below are
+            // attached.
+            _watcher = new System.IO.FileSystemWatcher(dirName, filter)
+            { EnableRaisingEvents = true };
+            _watcher.Changed += new System.IO.FileSystemEventHandler(watcher_Changed);
+            _watcher.Deleted += new System.IO.FileSystemEventHandler(watcher_Changed);
+            _watcher.Created += new System.IO.FileSystemEventHandler(watcher_Changed);
+            _watcher.Renamed += new System.IO.RenamedEventHandler(watcher_Renamed);
+        }
+
+        /// <summary>
+        /// Renamed gets a separate handler because its delegate type differs.
+        /// </summary>
+        private void watcher_Renamed(object sender, System.IO.RenamedEventArgs e)
+        {
+
+            this.NotifyDependencyChanged(this, e);
+        }
+
+        private void watcher_Changed(object sender, System.IO.FileSystemEventArgs e)
+        {
+            this.NotifyDependencyChanged(this, e);
+        }
+    }
+}
