@@ -1,0 +1,1 @@
+window.touchCore = { version: 1 };

@@ -1,0 +1,1 @@
+window.touchUI = { settings: __settings };

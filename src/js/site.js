@@ -1,0 +1,1 @@
+document.title = __settings.appName;
