@@ -75,7 +75,7 @@ namespace FreeTrial.Services
             }
             else
             {
-                string localFile = HttpContext.Current.Server.MapPath(@"~\" + file);
+                string localFile = HttpContext.Current.Server.MapPath("~/" + file.Replace('\\', '/'));
                 // IsSiteFile limits physical reads to the folders the manifest lists, so relative
                 // segments in the argument cannot reach other files.
                 if (IsSiteFile(localFile) && File.Exists(localFile))
@@ -113,7 +113,7 @@ namespace FreeTrial.Services
         {
             // Both paths are normalized with GetFullPath so ".." segments are resolved before the
             // prefix test.
-            string basePath = Path.GetFullPath(HttpContext.Current.Server.MapPath("~\\"));
+            string basePath = Path.GetFullPath(HttpContext.Current.Server.MapPath("~/"));
             string fullPath = Path.GetFullPath(localFile);
             if (fullPath.Equals(Path.Combine(basePath, "touch-settings.json"), StringComparison.OrdinalIgnoreCase))
             {

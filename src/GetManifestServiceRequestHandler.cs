@@ -126,7 +126,7 @@ namespace FreeTrial.Services
         /// </summary>
         private void AddSiteFiles(List<ManifestFile> files, string siteFolder)
         {
-            string basePath = HttpContext.Current.Server.MapPath("~\\");
+            string basePath = HttpContext.Current.Server.MapPath("~/");
 
             foreach (string filePath in Directory.EnumerateFiles(Path.Combine(basePath, siteFolder), "*.*", SearchOption.AllDirectories))
             {
