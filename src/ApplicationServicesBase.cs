@@ -57,9 +57,10 @@ namespace FreeTrial.Services
 
         public JObject UserThemes()
         {
+            JObject settings = DefaultSettings;
             var themes = new JObject();
-            themes["themes"] = TryGetJsonProperty(DefaultSettings, "ui.themes");
-            themes["accents"] = TryGetJsonProperty(DefaultSettings, "ui.accents");
+            themes["themes"] = TryGetJsonProperty(settings, "ui.themes");
+            themes["accents"] = TryGetJsonProperty(settings, "ui.accents");
             return themes;
         }
 
