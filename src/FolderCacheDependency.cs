@@ -9,14 +9,24 @@ namespace FreeTrial.Services
         private System.IO.FileSystemWatcher _watcher;
         public FolderCacheDependency(string dirName, string filter)
         {
-            // EnableRaisingEvents is set here, so events can fire before the handlers below are
-            // attached.
-            _watcher = new System.IO.FileSystemWatcher(dirName, filter)
-            { EnableRaisingEvents = true };
+            // EnableRaisingEvents is set once the handlers below are attached, so no event is
+            // lost.
+            _watcher = new System.IO.FileSystemWatcher(dirName, filter);
             _watcher.Changed += new System.IO.FileSystemEventHandler(watcher_Changed);
             _watcher.Deleted += new System.IO.FileSystemEventHandler(watcher_Changed);
             _watcher.Created += new System.IO.FileSystemEventHandler(watcher_Changed);
             _watcher.Renamed += new System.IO.RenamedEventHandler(watcher_Renamed);
+            _watcher.EnableRaisingEvents = true;
+            FinishInit();
+        }
+
+        /// <summary>
+        /// Stops the watcher when the cache entry expires or is replaced.
+        /// </summary>
+        protected override void DependencyDispose()
+        {
+            _watcher.Dispose();
+            base.DependencyDispose();
         }
 
         /// <summary>

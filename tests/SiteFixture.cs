@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading;
@@ -56,6 +57,29 @@ namespace FreeTrial.Tests
             {
                 return new HttpResponseMessage(HttpStatusCode.ServiceUnavailable);
             }
+        }
+
+        /// <summary>
+        /// The inotify instances that the site's server processes hold open.
+        /// </summary>
+        public int Watchers()
+        {
+            int count = 0;
+            foreach (string process in Directory.GetDirectories("/proc").Where(dir => char.IsDigit(Path.GetFileName(dir)[0])))
+            {
+                try
+                {
+                    string stat = File.ReadAllText(process + "/stat");
+                    if (stat.Substring(stat.LastIndexOf(')') + 2).Split(' ')[1] == _site.Id.ToString())
+                    {
+                        count += Directory.GetFiles(process + "/fdinfo").Count(fd => File.ReadAllText(fd).Contains("inotify"));
+                    }
+                }
+                catch (IOException)
+                {
+                }
+            }
+            return count;
         }
 
         public void Dispose()

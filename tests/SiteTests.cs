@@ -110,6 +110,8 @@ namespace FreeTrial.Tests
         {
             string path = Path.Combine(SiteFixture.Root, "src", "touch-settings.json");
             string settings = System.IO.File.ReadAllText(path);
+            Manifest(false);
+            int watchers = _site.Watchers();
             try
             {
                 System.IO.File.WriteAllText(path, settings.Replace("\"FreeTrial Demo\"", "\"Edited\""));
@@ -118,6 +120,8 @@ namespace FreeTrial.Tests
                 System.IO.File.WriteAllText(path, Regex.Replace(settings, ".*appName.*\n", ""));
                 Thread.Sleep(1000);
                 Assert.Equal("FreeTrial", (string)Manifest(false)["name"]);
+                // Each edit replaces the cached settings; the replaced entry's watcher is closed.
+                Assert.Equal(watchers, _site.Watchers());
             }
             finally
             {
