@@ -15,6 +15,8 @@ namespace FreeTrial.Services
     /// </summary>
     public class GetManifestServiceRequestHandler : ServiceRequestHandler
     {
+        private static object _combinedScriptLock = new object();
+
         public override object HandleRequest(DataControllerService service, JObject args)
         {
             ApplicationServices app = ApplicationServicesBase.Current;
@@ -66,28 +68,35 @@ namespace FreeTrial.Services
                 manifest["config"] = JObject.FromObject(ManifestFile.GetConfig(configJS));
 
                 // The global combined-script flag is forced on so StandardScripts yields the
-                // combined set, then restored afterwards. An exception inside the loop leaves it
-                // set to true.
-                bool enableCombinedScript = AquariumExtenderBase.EnableCombinedScript;
-                AquariumExtenderBase.EnableCombinedScript = true;
-
-                foreach (var script in AquariumExtenderBase.StandardScripts(true))
+                // combined set, then restored afterwards, even when the loop throws. The lock keeps
+                // concurrent requests from saving each other's forced value.
+                lock (_combinedScriptLock)
                 {
-                    // Scripts with a path are already covered by the site file scan, so only
-                    // embedded resources are added to files; both kinds go into the required list.
-                    if (!string.IsNullOrEmpty(script.Path))
+                    bool enableCombinedScript = AquariumExtenderBase.EnableCombinedScript;
+                    AquariumExtenderBase.EnableCombinedScript = true;
+                    try
                     {
-                        required.Add(ManifestFile.FromPath(script.Path));
+                        foreach (var script in AquariumExtenderBase.StandardScripts(true))
+                        {
+                            // Scripts with a path are already covered by the site file scan, so only
+                            // embedded resources are added to files; both kinds go into the required list.
+                            if (!string.IsNullOrEmpty(script.Path))
+                            {
+                                required.Add(ManifestFile.FromPath(script.Path));
+                            }
+                            else
+                            {
+                                ManifestFile file = ManifestFile.FromResource(script.Name);
+                                files.Add(file);
+                                required.Add(file);
+                            }
+                        }
                     }
-                    else
+                    finally
                     {
-                        ManifestFile file = ManifestFile.FromResource(script.Name);
-                        files.Add(file);
-                        required.Add(file);
+                        AquariumExtenderBase.EnableCombinedScript = enableCombinedScript;
                     }
                 }
-
-                AquariumExtenderBase.EnableCombinedScript = enableCombinedScript;
 
                 JObject require = new JObject();
                 manifest["require"] = require;
