@@ -26,7 +26,6 @@ namespace FreeTrial.Services
 
         public override object HandleRequest(DataControllerService service, JObject args)
         {
-            var request = HttpContext.Current.Request;
             var response = HttpContext.Current.Response;
 
             string file = (string)args["file"];
