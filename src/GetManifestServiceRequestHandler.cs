@@ -65,7 +65,7 @@ namespace FreeTrial.Services
 
                 string configJS = GetConfigJS();
 
-                manifest["config"] = JObject.FromObject(ManifestFile.GetConfig(configJS));
+                manifest["config"] = ManifestFile.GetConfig(configJS);
 
                 // The global combined-script flag is forced on so StandardScripts yields the
                 // combined set, then restored afterwards, even when the loop throws. The lock keeps
